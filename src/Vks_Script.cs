@@ -608,9 +608,9 @@ namespace VehiclesKeeperV
                 {
                     // Toggling off and then on again, 100 ms apart, redraws every marker so the
                     // new vehicle gets the personal-vehicle sprite and colour.
-                    KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                    GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                     Script.Wait(100);
-                    KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                    GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                 }
             }
 
@@ -709,7 +709,7 @@ namespace VehiclesKeeperV
             // Disable Location of the saved cars while a player switch is in progress
             if (Function.Call<bool>(Hash.IS_PLAYER_SWITCH_IN_PROGRESS) && LOCATED_SAVED)
             {
-                KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
             }
             // Disable Location of the saved cars while a player switch is in progress
 
@@ -888,9 +888,9 @@ namespace VehiclesKeeperV
                         // we check if the saved vehicles are located on the map
                         if (LOCATED_SAVED)
                         {
-                            KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                            GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                             Script.Wait(100);
-                            KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                            GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                         }
 
                         UPDATE_BLIPS = false;
@@ -1001,7 +1001,7 @@ namespace VehiclesKeeperV
                 {
                     if (LOCATED_SAVED)
                     {
-                        KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                        GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                     }
                     MISSION_FAIL = false;
                 }
@@ -1026,7 +1026,7 @@ namespace VehiclesKeeperV
                         {
                             // We want to flash the left blip
                             FLASH_BLIP = true;
-                            KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                            GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                         }
                     }
                     MISSION_FAIL = true;
@@ -1060,7 +1060,7 @@ namespace VehiclesKeeperV
                     {
                         // We want to flash the left blip
                         FLASH_BLIP = true;
-                        KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                        GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                     }
                     PLAYER_KILLED = false;
                 }
@@ -1072,7 +1072,7 @@ namespace VehiclesKeeperV
                     {
                         // We want to flash the left blip
                         FLASH_BLIP = true;
-                        KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
+                        GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                     }
                     PLAYER_ARRESTED = false;
                 }

@@ -966,6 +966,7 @@ namespace VehiclesKeeperV
                             LAST_SAVED_VEHICLE_USED_ID = 0L;
                         }
                         PLAYER_PED_ACTIVE_VEHICLES.Remove(keyVehicle);
+                        DoubleCount = 0;
      
                         // Backup
                         PLAYER_PED_VIRTUAL_VEHICLES.Remove(GetGtaVirtualVehicleWithID(keyVehicle, PLAYER_PED_VIRTUAL_VEHICLES));
@@ -1109,8 +1110,7 @@ namespace VehiclesKeeperV
                 }
                 DoubleCount++;
 
-                // The index wraps to 0 after the last vehicle. A tracked vehicle removed earlier
-                // in this tick can leave DoubleCount at or above Count.
+                // The index wraps to 0 after the last vehicle.
                 if (DoubleCount == PLAYER_PED_ACTIVE_VEHICLES.Count)
                 {
                     DoubleCount = 0;

@@ -1093,8 +1093,8 @@ namespace VehiclesKeeperV
                     {
                         for (int i = 0; i < SEARCHED_VEHS.Length; i++)
                         {
-                            GtaVirtualVehicle P = VehicleExtensions.ToGtaVirtualVehicle(SEARCHED_VEHS[i]);
-                            GtaVirtualVehicle K = VehicleExtensions.ToGtaVirtualVehicle(CHECKIN_VEHICLE);
+                            GtaVirtualVehicle P = VehicleExtensions.ToGtaVirtualVehicleForCompare(SEARCHED_VEHS[i]);
+                            GtaVirtualVehicle K = VehicleExtensions.ToGtaVirtualVehicleForCompare(CHECKIN_VEHICLE);
                             // A copy matches on name, plate and model, is not tracked, and is not
                             // occupied by the player. At most one copy is removed per tick.
                             if (P.VehicleName == K.VehicleName && P.NumberPlate == K.NumberPlate && P.ModelHash == K.ModelHash && !PLAYER_PED_ACTIVE_VEHICLES.ContainsValue(SEARCHED_VEHS[i]) && !PLAYER_PED.IsInVehicle(SEARCHED_VEHS[i]))

@@ -94,11 +94,15 @@ namespace GTA
 
         public void ToggleMod(VehicleToggleMod mod, bool on)
         {
-            if (MOD_KIT && on)
+            if (!MOD_KIT)
+            {
+                return;
+            }
+            if (on)
             {
                 TOGGLE_MODS.Add(mod);
             }
-            else if (MOD_KIT)
+            else
             {
                 TOGGLE_MODS.Remove(mod);
             }

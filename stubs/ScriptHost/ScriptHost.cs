@@ -206,14 +206,17 @@ namespace ScriptHost
             var thread = new Thread(() =>
             {
                 var form = new DEBUG_FORM();
-                form.Shown += (s, e) => shown.Set();
+                form.Shown += (s, e) =>
+                {
+                    FORM = form;
+                    shown.Set();
+                };
                 Application.Run(form);
             });
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             shown.WaitOne();
-            FORM = (DEBUG_FORM)Application.OpenForms[0];
         }
 
         // We carry out one typed command; false ends the program.

@@ -16,13 +16,9 @@ namespace VehiclesKeeperV
         {
             var TempGtaVirtualVehicle = new GtaVirtualVehicle();
 
-            // The ID is the decimal concatenation of year, month, hour, minute, second and
-            // millisecond, without padding and without the day. At 2024-03-05 14:07:09.045 it is
-            // "2024" "3" "14" "7" "9" "45", giving 2024314794. Captures a day or more apart at the
-            // same time of day get equal IDs, and different times can collide because unpadded
-            // fields run together.
-            TempGtaVirtualVehicle.ID = long.Parse(string.Format($"{DateTime.Now.Year}{DateTime.Now.Month}{DateTime.Now.Hour}")
-                                                + string.Format($"{DateTime.Now.Minute}{DateTime.Now.Second}{DateTime.Now.Millisecond}"));
+            // The ID is the zero-padded date and time down to the millisecond, read once. At
+            // 2024-03-05 14:07:09.045 it is 20240305140709045.
+            TempGtaVirtualVehicle.ID = long.Parse(DateTime.Now.ToString("yyyyMMddHHmmssfff"));
             TempGtaVirtualVehicle.VehicleType = VehicleToCast.ClassType.ToString();
             TempGtaVirtualVehicle.VehicleName = VehicleToCast.DisplayName;
             TempGtaVirtualVehicle.ModelHash = VehicleToCast.Model.Hash;

@@ -210,11 +210,16 @@ namespace VehiclesKeeperV
             }
 
             // CreateVehicle can return null while the model is not ready. The loop retries in the
-            // same tick until it succeeds, so an invalid model hash never leaves this loop.
+            // same tick until it succeeds. A model the game has no vehicle for, such as one from a
+            // removed add-on, is skipped; its record and file stay.
             Vehicle RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), (float)gvv.Heading);
-            while (RE_CREATED_VEH == null)
+            while (RE_CREATED_VEH == null && new Model(gvv.ModelHash).IsVehicle)
             {
                 RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), (float)gvv.Heading);
+            }
+            if (RE_CREATED_VEH == null)
+            {
+                return;
             }
 
             // Stored colours and types are enum names, parsed back with Enum.Parse. A name unknown

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using GTA;
 using GTA.Math;
 using GTA.Native;
@@ -50,6 +51,14 @@ namespace VehiclesKeeperV.Tests
             Assert.False(v.IsNeonLightsOn(VehicleNeonLight.Left));
             Assert.Equal(3, v.NeonLightsColor.B);
             Assert.True(v.IsPersistent);
+
+            // We keep a record whose model the game no longer has, as from a removed add-on: the start goes on without it.
+            string record = Assert.Single(Directory.GetFiles(SAVES + "Franklin"));
+            File.WriteAllText(record, Regex.Replace(File.ReadAllText(record), "<ModelHash>.*</ModelHash>", "<ModelHash>12345</ModelHash>"));
+            Assert.True(Task.Run(() => Start()).Wait(5000));
+            Assert.Empty(World.Vehicles);
+            Assert.True(File.Exists(record));
+            Assert.Contains("VEHICLE SAVED", Do("spawn blista 0 0 0", "enter 0", "key F9"));
         }
 
         [Fact]

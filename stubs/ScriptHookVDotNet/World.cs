@@ -16,6 +16,8 @@ namespace GTA
         }
 
         public int Hash { get; }
+
+        public bool IsVehicle { get { return World.MODELS.ContainsKey(Hash); } }
     }
 
     public static class World

@@ -74,10 +74,9 @@ namespace VehiclesKeeperV
             // Every VehicleMod member is written as "Name=index" in enum order, so records taken
             // with the same library version list the same names in the same order and can be
             // compared entry by entry.
-            var values = Enum.GetValues(typeof(VehicleMod));
-            foreach (VehicleMod Mod in values)
+            foreach (VehicleMod Mod in Enum.GetValues(typeof(VehicleMod)))
             {
-                TempGtaVirtualVehicle.RegisteredModsValues.Add(string.Format($"{Mod}={VehicleToCast.GetMod(Mod)}"));
+                TempGtaVirtualVehicle.RegisteredModsValues.Add($"{Mod}={VehicleToCast.GetMod(Mod)}");
             }
 
             return TempGtaVirtualVehicle;
@@ -140,10 +139,9 @@ namespace VehiclesKeeperV
                 TempGtaVirtualVehicle.ToggleMods.Add(VehicleToggleMod.TireSmoke);
             }
 
-            var values = Enum.GetValues(typeof(VehicleMod));
-            foreach (VehicleMod Mod in values)
+            foreach (VehicleMod Mod in Enum.GetValues(typeof(VehicleMod)))
             {
-                TempGtaVirtualVehicle.RegisteredModsValues.Add(string.Format($"{Mod}={VehicleToCast.GetMod(Mod)}"));
+                TempGtaVirtualVehicle.RegisteredModsValues.Add($"{Mod}={VehicleToCast.GetMod(Mod)}");
             }
 
             return TempGtaVirtualVehicle;

@@ -212,10 +212,10 @@ namespace VehiclesKeeperV
             // CreateVehicle can return null while the model is not ready. The loop retries in the
             // same tick until it succeeds. A model the game has no vehicle for, such as one from a
             // removed add-on, is skipped; its record and file stay.
-            Vehicle RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), (float)gvv.Heading);
+            Vehicle RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), gvv.Heading);
             while (RE_CREATED_VEH == null && new Model(gvv.ModelHash).IsVehicle)
             {
-                RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), (float)gvv.Heading);
+                RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), gvv.Heading);
             }
             if (RE_CREATED_VEH == null)
             {
@@ -324,7 +324,7 @@ namespace VehiclesKeeperV
 
             while (RE_CREATED_VEH == null)
             {
-                RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), (float)gvv.Heading);
+                RE_CREATED_VEH = World.CreateVehicle(new Model(gvv.ModelHash), new Vector3(gvv.PositionX, gvv.PositionY, gvv.PositionZ), gvv.Heading);
             }
 
             RE_CREATED_VEH.PrimaryColor = (VehicleColor)Enum.Parse(typeof(VehicleColor), gvv.PrimaryColor);
@@ -595,7 +595,7 @@ namespace VehiclesKeeperV
             Tick += GTA_Script_Tick;
             KeyDown += GTA_Script_KeyDown;
             KeyUp += GTA_Script_KeyUp;
-            MonitoredDataChanged += new EventHandler(FpsDataChanged);
+            MonitoredDataChanged += FpsDataChanged;
         }
 
         /// <summary>
@@ -919,13 +919,11 @@ namespace VehiclesKeeperV
                     // We update the position/Player relative things info from the exited saved car
                     if (Game.Player.Character.CurrentVehicle == null)
                     {
-                        Vehicle ToSaveVh = Game.Player.Character.LastVehicle;
-                        UpdateExitedSavedCarPosition(ToSaveVh);
+                        UpdateExitedSavedCarPosition(Game.Player.Character.LastVehicle);
                     }
                     else
                     {
-                        Vehicle ToSaveVh = Game.Player.Character.CurrentVehicle;
-                        UpdateExitedSavedCarPosition(ToSaveVh);
+                        UpdateExitedSavedCarPosition(Game.Player.Character.CurrentVehicle);
                     }
                     // We update the position/Player relative things info from the exited saved car
 

@@ -75,7 +75,7 @@ namespace VehiclesKeeperV
         /// Index of the next record to respawn. One vehicle is rebuilt per tick, so a long list
         /// reloads over several frames.
         /// </summary>
-        private int N;
+        private int RELOAD_INDEX;
 
         private bool IN_SAVED_CAR;
 
@@ -91,7 +91,7 @@ namespace VehiclesKeeperV
 
         bool DISABLE_EVENT_FIRING;
 
-        bool MISSION_FAIL;
+        bool MISSION_ENDED;
 
         bool UPDATE_BLIPS;
 
@@ -103,7 +103,7 @@ namespace VehiclesKeeperV
         /// Round-robin index into the active vehicles for the duplicate check. It is reset to 0
         /// whenever the active set changes size, so it stays in range.
         /// </summary>
-        int DoubleCount;
+        int DOUBLE_CHECK_INDEX;
         string MISSION_PROMPT;
         bool FLASH_BLIP;
 
@@ -484,12 +484,12 @@ namespace VehiclesKeeperV
         /// </summary>
         private long RetrieveID(Vehicle VH)
         {
-            long VK = 0;
-            foreach(long L in PLAYER_PED_ACTIVE_VEHICLES.Where(p=> p.Value == VH).Select(p => p.Key))
+            long ID = 0;
+            foreach(long KEY in PLAYER_PED_ACTIVE_VEHICLES.Where(p=> p.Value == VH).Select(p => p.Key))
             {
-                VK = L;
+                ID = KEY;
             }
-            return VK;
+            return ID;
         }
 
         /// <summary>
@@ -533,7 +533,7 @@ namespace VehiclesKeeperV
             FPS_INTERVAL = 0;
             PLAYER_BLIP_COLOR = "Yellow";
             ACTIVE_PLAYER_WITNESS = null;
-            N = 0;
+            RELOAD_INDEX = 0;
             // Character folder names are appended straight after this path, so it needs a trailing
             // separator.
             CARS_DIRECTORY = Environment.CurrentDirectory + SCRIPT_SETTINGS.GetValue("PATHS", "SavesDir");
@@ -544,11 +544,11 @@ namespace VehiclesKeeperV
             SPLIT_CHARS = new char[] { '=' };
             DISABLE_EVENT_FIRING = false;
             RELOADING = false;
-            MISSION_FAIL = false;
+            MISSION_ENDED = false;
             UPDATE_BLIPS = false;
             PLAYER_KILLED = false;
             PLAYER_ARRESTED = false;
-            DoubleCount = 0;
+            DOUBLE_CHECK_INDEX = 0;
             MISSION_PROMPT = "MISSION IN PROGRESS";
             FLASH_BLIP = false;
 
@@ -750,7 +750,7 @@ namespace VehiclesKeeperV
                             LAST_SAVED_VEHICLE_USED_ID = 0L;
                         }
 
-                        DoubleCount = 0;
+                        DOUBLE_CHECK_INDEX = 0;
                     }
                 }
                 else
@@ -759,7 +759,7 @@ namespace VehiclesKeeperV
                     // get loaded.
                     ACTIVE_PLAYER_WITNESS = PLAYER_PED;
                     SWITCH_COMPLETED = true;
-                    DoubleCount = 0;
+                    DOUBLE_CHECK_INDEX = 0;
                 }
             }
             // We store our player character wise
@@ -809,7 +809,7 @@ namespace VehiclesKeeperV
                 // Hands over to the reload block below, which runs over the following ticks.
                 RELOADING = true;
                 LAST_SAVED_VEHICLE_USED_ID = 0L;
-                DoubleCount = 0;
+                DOUBLE_CHECK_INDEX = 0;
             } // Exclusive RELOADING
 
             // We reload the vehicles
@@ -817,16 +817,16 @@ namespace VehiclesKeeperV
             {
                 if (PLAYER_PED_VIRTUAL_VEHICLES.Count != 0)
                 {
-                    ReloadEachVehicle(PLAYER_PED_VIRTUAL_VEHICLES[N]);
-                    N++;
+                    ReloadEachVehicle(PLAYER_PED_VIRTUAL_VEHICLES[RELOAD_INDEX]);
+                    RELOAD_INDEX++;
 
                     // Once the last record is rebuilt, the index is reset and loading is marked
                     // done for this character.
-                    if (N == PLAYER_PED_VIRTUAL_VEHICLES.Count)
+                    if (RELOAD_INDEX == PLAYER_PED_VIRTUAL_VEHICLES.Count)
                     {
-                        N = 0;
+                        RELOAD_INDEX = 0;
                         RELOADING = false;
-                        DoubleCount = 0;
+                        DOUBLE_CHECK_INDEX = 0;
                         FIRST_TIME_LOADING[PLAYER_PED_NAME] = false;
                         DISABLE_EVENT_FIRING = false;
                     }
@@ -836,7 +836,7 @@ namespace VehiclesKeeperV
                     RELOADING = false;
                     FIRST_TIME_LOADING[PLAYER_PED_NAME] = false;
                     DISABLE_EVENT_FIRING = false;
-                    DoubleCount = 0;
+                    DOUBLE_CHECK_INDEX = 0;
                 }
             } // Exclusive RELOADING
 
@@ -949,40 +949,40 @@ namespace VehiclesKeeperV
             #region FIRE VEHICLE SUPPRESSION --- ALL VEHICLES DESTROYED OR ON FIRE
             // The script's very heavy part, and the UNSAVE/SAVE on fire attributes option
 
-            List<Vehicle> checkThreads = PLAYER_PED_ACTIVE_VEHICLES.Values.ToList();
+            List<Vehicle> CHECKED_VEHICLES = PLAYER_PED_ACTIVE_VEHICLES.Values.ToList();
 
-            if (checkThreads.Count != 0)
+            if (CHECKED_VEHICLES.Count != 0)
             {
-                for (int i = 0; i < checkThreads.Count; i++)
+                for (int i = 0; i < CHECKED_VEHICLES.Count; i++)
                 {
                     // A vehicle counts as lost when it is fully submerged (level 1) or burning.
                     // Its tracking entry, record and save file are all dropped.
-                    if (Function.Call<float>(Hash.GET_ENTITY_SUBMERGED_LEVEL, checkThreads[i]) == 1 || checkThreads[i].IsOnFire)
+                    if (Function.Call<float>(Hash.GET_ENTITY_SUBMERGED_LEVEL, CHECKED_VEHICLES[i]) == 1 || CHECKED_VEHICLES[i].IsOnFire)
                     {
-                        checkThreads[i].IsPersistent = false;
-                        checkThreads[i].CurrentBlip.Remove();
+                        CHECKED_VEHICLES[i].IsPersistent = false;
+                        CHECKED_VEHICLES[i].CurrentBlip.Remove();
 
                         // we check if deleted vehicle was the last saved vh used if yes we reset 
-                        long keyVehicle = RetrieveID(checkThreads[i]);
+                        long keyVehicle = RetrieveID(CHECKED_VEHICLES[i]);
                         if (LAST_SAVED_VEHICLE_USED_ID == keyVehicle)
                         {
                             LAST_SAVED_VEHICLE_USED_ID = 0L;
                         }
                         PLAYER_PED_ACTIVE_VEHICLES.Remove(keyVehicle);
-                        DoubleCount = 0;
+                        DOUBLE_CHECK_INDEX = 0;
      
                         // Backup
                         PLAYER_PED_VIRTUAL_VEHICLES.Remove(GetGtaVirtualVehicleWithID(keyVehicle, PLAYER_PED_VIRTUAL_VEHICLES));
 
                         // Removing file from here directory
                         // We save memory by unsaving only files that we are capable of management  
-                        FileInfo[] OK = new DirectoryInfo(CARS_DIRECTORY + PLAYER_SAVE_FILES_DIR).GetFiles();
+                        FileInfo[] SAVE_FILES = new DirectoryInfo(CARS_DIRECTORY + PLAYER_SAVE_FILES_DIR).GetFiles();
 
-                        for (int l = 0; l < OK.Length; l++)
+                        for (int l = 0; l < SAVE_FILES.Length; l++)
                         {
-                            if (OK[l].Name.StartsWith(keyVehicle.ToString()))
+                            if (SAVE_FILES[l].Name.StartsWith(keyVehicle.ToString()))
                             {
-                                File.Delete(OK[l].FullName);
+                                File.Delete(SAVE_FILES[l].FullName);
                                 break;
                             }
                         }
@@ -1001,13 +1001,13 @@ namespace VehiclesKeeperV
             {
                 // On the first mission tick after a finished mission, the markers that were
                 // re-enabled at the end of that mission are turned off again.
-                if (MISSION_FAIL)
+                if (MISSION_ENDED)
                 {
                     if (LOCATED_SAVED)
                     {
                         GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                     }
-                    MISSION_FAIL = false;
+                    MISSION_ENDED = false;
                 }
                 WAS_IN_MISSION = true;
             }
@@ -1015,7 +1015,7 @@ namespace VehiclesKeeperV
             {
                 // This runs once when a mission ends. If the last used vehicle's display name
                 // reads "CARNOTFOUND", it is rebuilt from its record under the same ID.
-                // MISSION_FAIL is then armed.
+                // MISSION_ENDED is then armed.
                 if (WAS_IN_MISSION)
                 {
                     if (LAST_SAVED_VEHICLE_USED_ID != 0)
@@ -1033,7 +1033,7 @@ namespace VehiclesKeeperV
                             GTA_Script_KeyUp(this, new KeyEventArgs(SAVED_VEHICLES_BLIP_KEY));
                         }
                     }
-                    MISSION_FAIL = true;
+                    MISSION_ENDED = true;
                     WAS_IN_MISSION = false;
                 }
             }
@@ -1087,7 +1087,7 @@ namespace VehiclesKeeperV
             // Double vehicle suppression // We limit to 50 metters to avoid much more problems
             if (PLAYER_PED_ACTIVE_VEHICLES.Count != 0 && !RELOADING)
             {
-                Vehicle CHECKIN_VEHICLE = PLAYER_PED_ACTIVE_VEHICLES.Values.ToList()[DoubleCount];
+                Vehicle CHECKIN_VEHICLE = PLAYER_PED_ACTIVE_VEHICLES.Values.ToList()[DOUBLE_CHECK_INDEX];
                 Vehicle[] SEARCHED_VEHS = World.GetNearbyVehicles(CHECKIN_VEHICLE.Position, 50f, CHECKIN_VEHICLE.Model);
 
                 if (SEARCHED_VEHS != null)
@@ -1096,11 +1096,11 @@ namespace VehiclesKeeperV
                     {
                         for (int i = 0; i < SEARCHED_VEHS.Length; i++)
                         {
-                            GtaVirtualVehicle P = VehicleExtensions.ToGtaVirtualVehicleForCompare(SEARCHED_VEHS[i]);
-                            GtaVirtualVehicle K = VehicleExtensions.ToGtaVirtualVehicleForCompare(CHECKIN_VEHICLE);
+                            GtaVirtualVehicle SEARCHED_GVV = VehicleExtensions.ToGtaVirtualVehicleForCompare(SEARCHED_VEHS[i]);
+                            GtaVirtualVehicle CHECKIN_GVV = VehicleExtensions.ToGtaVirtualVehicleForCompare(CHECKIN_VEHICLE);
                             // A copy matches on name, plate and model, is not tracked, and is not
                             // occupied by the player. At most one copy is removed per tick.
-                            if (P.VehicleName == K.VehicleName && P.NumberPlate == K.NumberPlate && P.ModelHash == K.ModelHash && !PLAYER_PED_ACTIVE_VEHICLES.ContainsValue(SEARCHED_VEHS[i]) && !PLAYER_PED.IsInVehicle(SEARCHED_VEHS[i]))
+                            if (SEARCHED_GVV.VehicleName == CHECKIN_GVV.VehicleName && SEARCHED_GVV.NumberPlate == CHECKIN_GVV.NumberPlate && SEARCHED_GVV.ModelHash == CHECKIN_GVV.ModelHash && !PLAYER_PED_ACTIVE_VEHICLES.ContainsValue(SEARCHED_VEHS[i]) && !PLAYER_PED.IsInVehicle(SEARCHED_VEHS[i]))
                             {
                                 SEARCHED_VEHS[i].IsPersistent = false;
                                 SEARCHED_VEHS[i].MarkAsNoLongerNeeded();
@@ -1111,12 +1111,12 @@ namespace VehiclesKeeperV
                         }
                     }
                 }
-                DoubleCount++;
+                DOUBLE_CHECK_INDEX++;
 
                 // The index wraps to 0 after the last vehicle.
-                if (DoubleCount == PLAYER_PED_ACTIVE_VEHICLES.Count)
+                if (DOUBLE_CHECK_INDEX == PLAYER_PED_ACTIVE_VEHICLES.Count)
                 {
-                    DoubleCount = 0;
+                    DOUBLE_CHECK_INDEX = 0;
                 }
             } 
             #endregion

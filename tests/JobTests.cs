@@ -10,12 +10,12 @@ using Xunit;
 namespace VehiclesKeeperV.Tests
 {
     /// <summary>
-    /// One test a job of shared/JOBS.md, numbered as there.
+    /// One test for each thing the script does.
     /// </summary>
     public class JobTests : HostTest
     {
         [Fact]
-        public void J01_StartUpReadsTheIniKeysAndLoadsEveryCharacterFolder()
+        public void StartUpReadsTheIniKeysAndLoadsEveryCharacterFolder()
         {
             File.WriteAllText(INI, File.ReadAllText(INI).Replace("SaveVehicle=F9", "SaveVehicle=F5"));
             Directory.CreateDirectory(SAVES + "Michael");
@@ -30,7 +30,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J02_RespawnRebuildsEachRecordWithItsState()
+        public void RespawnRebuildsEachRecordWithItsState()
         {
             Do("spawn adder 5 6 0 90", "set 0 PrimaryColor MetallicRed", "set 0 CustomPrimaryColor 10,20,30", "set 0 NumberPlate KEEPME",
                 "set 0 Engine 3", "set 0 Turbo true", "set 0 Front true", "set 0 NeonLightsColor 1,2,3");
@@ -62,7 +62,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J03_SaveWritesOneRecordOnceAndNothingOnFoot()
+        public void SaveWritesOneRecordOnceAndNothingOnFoot()
         {
             Do("spawn adder 0 0 0");
             Assert.DoesNotContain("VEHICLE", Do("key F9"));
@@ -75,7 +75,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J04_MarkersToggleWithTheLastUsedInRed()
+        public void MarkersToggleWithTheLastUsedInRed()
         {
             Do("spawn adder 0 0 0", "spawn blista 10 0 0");
             Save(0);
@@ -99,7 +99,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J05_StatsToggleHidesAndShowsTheOverlay()
+        public void StatsToggleHidesAndShowsTheOverlay()
         {
             Assert.Contains("STAT INFOS HIDDEN", Do("key F12"));
             Assert.Empty(UI.Texts);
@@ -108,7 +108,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J06_OverlayShowsTheStatsOrTheMission()
+        public void OverlayShowsTheStatsOrTheMission()
         {
             Do("spawn buzzard 0 0 30");
             Save(0);
@@ -125,7 +125,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J07_ParachuteOncePerFlightWhileTheOverlayIsOn()
+        public void ParachuteOncePerFlightWhileTheOverlayIsOn()
         {
             var given = Game.Player.Character.Weapons.Given;
             Do("spawn buzzard 0 0 30", "enter 0", "run 3");
@@ -137,7 +137,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J08_LeavingASavedVehicleRewritesItsRecord()
+        public void LeavingASavedVehicleRewritesItsRecord()
         {
             Do("spawn adder 0 0 0");
             Save(0);
@@ -155,7 +155,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J09_SwitchTakesTheVehiclesOutAndBackWithMarkersOff()
+        public void SwitchTakesTheVehiclesOutAndBackWithMarkersOff()
         {
             Do("spawn adder 0 0 0");
             Save(0);
@@ -172,7 +172,7 @@ namespace VehiclesKeeperV.Tests
         [Theory]
         [InlineData(1)]
         [InlineData(2)]
-        public void J10_ABurningOrSunkVehicleIsUnsavedAndTheScriptGoesOn(int frames)
+        public void ABurningOrSunkVehicleIsUnsavedAndTheScriptGoesOn(int frames)
         {
             Do("spawn adder 0 0 0", "spawn blista 100 0 0");
             Save(0);
@@ -191,7 +191,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J11_AfterAMissionTheLostVehicleIsRebuiltAndFlashes()
+        public void AfterAMissionTheLostVehicleIsRebuiltAndFlashes()
         {
             Do("spawn adder 0 0 0");
             Save(0);
@@ -208,7 +208,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J12_AfterDeathOrArrestTheMarkersComeOnFlashing()
+        public void AfterDeathOrArrestTheMarkersComeOnFlashing()
         {
             Do("spawn adder 0 0 0");
             Save(0);
@@ -226,7 +226,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J13_AnUntrackedCopyNearASavedVehicleIsDeleted()
+        public void AnUntrackedCopyNearASavedVehicleIsDeleted()
         {
             Do("spawn adder 0 0 0");
             Save(0);
@@ -241,7 +241,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J14_AStoppedSavedHelicopterIsPutBackAtItsSpot()
+        public void AStoppedSavedHelicopterIsPutBackAtItsSpot()
         {
             Do("spawn buzzard 0 0 0 45");
             Save(0);
@@ -258,7 +258,7 @@ namespace VehiclesKeeperV.Tests
         }
 
         [Fact]
-        public void J16_CompareCaptureTakesOnlyTheIdentifyingFields()
+        public void CompareCaptureTakesOnlyTheIdentifyingFields()
         {
             Vehicle v = World.CreateVehicle(new Model(Function.Call<int>(Hash.GET_HASH_KEY, "adder")), new Vector3(1, 2, 3), 4);
             v.SecondaryColor = VehicleColor.Chrome;
@@ -279,7 +279,7 @@ namespace VehiclesKeeperV.Tests
     public class DebugFormTest
     {
         [Fact]
-        public void J15_DisplayTextAppendsALine()
+        public void DisplayTextAppendsALine()
         {
             using (var form = new DEBUG_FORM())
             {

@@ -35,6 +35,7 @@ namespace ScriptHost
         private readonly Dictionary<string, Ped> CHARACTERS = new Dictionary<string, Ped>(StringComparer.OrdinalIgnoreCase);
         private Script SCRIPT;
         private DEBUG_FORM FORM;
+        private Thread FORM_THREAD;
         private int NOTIFIED;
         private int SUBTITLED;
 
@@ -203,7 +204,7 @@ namespace ScriptHost
         private void OpenDebugWindow()
         {
             var shown = new ManualResetEvent(false);
-            var thread = new Thread(() =>
+            FORM_THREAD = new Thread(() =>
             {
                 var form = new DEBUG_FORM();
                 form.Shown += (s, e) =>
@@ -213,9 +214,9 @@ namespace ScriptHost
                 };
                 Application.Run(form);
             });
-            thread.IsBackground = true;
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            FORM_THREAD.IsBackground = true;
+            FORM_THREAD.SetApartmentState(ApartmentState.STA);
+            FORM_THREAD.Start();
             shown.WaitOne();
         }
 
@@ -232,6 +233,13 @@ namespace ScriptHost
                 switch (w[0].ToLowerInvariant())
                 {
                     case "quit":
+                        // We close the debug window on its own thread and wait for it, so that the exit
+                        // does not abort that thread while it is still showing the window.
+                        if (FORM != null)
+                        {
+                            FORM.Invoke(new Action(FORM.Close));
+                            FORM_THREAD.Join();
+                        }
                         return false;
                     case "help":
                         Print(HELP);

@@ -390,7 +390,7 @@ namespace VehiclesKeeperV
             var handler = MonitoredDataChanged;
             if (handler != null)
             {
-                handler(this, new EventArgs());
+                handler(this, e);
             }
         }
 
